@@ -18,7 +18,7 @@ namespace Chaos.UI
     public class ItemMultiplier : MonoBehaviour, Facepunch.VirtualScroll.IDataSource, IPointerDownHandler
     {
         public TMP_InputField searchText;
-        public Facepunch.VirtualScroll virtualScroll;
+        public Facepunch.VirtualScroll.VirtualScroll virtualScroll;
         public GameObject panel;
         public TMP_InputField multiplierInput;
         /// <summary>

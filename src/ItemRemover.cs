@@ -18,7 +18,7 @@ namespace Chaos.UI
     public class ItemRemover : MonoBehaviour, Facepunch.VirtualScroll.IDataSource, IPointerDownHandler
     {
         public TMP_InputField searchText;
-        public Facepunch.VirtualScroll virtualScroll;
+        public Facepunch.VirtualScroll.VirtualScroll virtualScroll;
         public GameObject panel;
         /// <summary>
         /// Master list of toggle states; the sorted and search lists hold the same objects, so a
@@ -207,9 +207,12 @@ namespace Chaos.UI
                 }
 
                 PopupHandler.CreatePopupMessage(string.Format("Removed all {0} from loot table", allShortnames.ToSentence()), 5);
-                // Unlike the multiplier, this rebuilds the profile even when no container name is
-                // set.
-                ProfilePopulator.Instance.PopulateProfileInternal(LootProfile.Current.containerName, false);
+                // Like the other bulk tools, the open profile is rebuilt only if one is selected,
+                // so the view drops the removed items.
+                if (!string.IsNullOrEmpty(LootProfile.Current.containerName))
+                {
+                    ProfilePopulator.Instance.PopulateProfileInternal(LootProfile.Current.containerName, false);
+                }
             }
             else
             {

@@ -59,7 +59,7 @@ namespace Chaos.UI
         /// Empty text is ignored. The popup destroys itself after duration seconds, and new popups
         /// are placed first among their siblings.
         /// </summary>
-        public static void CreatePopupMessage(string text, int duration)
+        public static void CreatePopupMessage(string text, int duration = 5)
         {
             if (string.IsNullOrEmpty(text))
             {

@@ -1,4 +1,4 @@
-using Chaos.Data.DataTable;
+using static Chaos.Data.DataTable;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -2,7 +2,6 @@
 using System.Collections.Generic;
 using Chaos.Pool;
 using Chaos.Undo;
-using Chaos.UI.Popup;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -225,7 +224,7 @@ namespace Chaos.UI.Nodes
                 for (int i = 0; i < selection.Count; i++)
                 {
                     NodeBase nb = selection[i];
-                    undosteps.Add(new PositionUndo(nb.positionBeforeMove, nb));
+                    undosteps.Add(new SelectionUndo(nb, false));
                 }
                 return undosteps;
             }

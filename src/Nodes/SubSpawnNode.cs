@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Chaos.Pool;
 using TMPro;
 using Chaos.Data;
-using Chaos.Data.DataTable;
+using static Chaos.Data.DataTable;
 using Chaos.Undo;
 using Crosstales.FB;
 using Random = UnityEngine.Random;
@@ -183,7 +183,7 @@ namespace Chaos.UI.Nodes
 			}
 			else
 			{
-				var editorNode = Chaos.Data.EditorNode.Deserialize(entry.Node);
+				var editorNode = Chaos.Data.EditorNode.Deserialize(entry.Category.Node);
 				titleInput.text = editorNode?.NodeIsValid() == true ? editorNode.NodeName : String.Empty;
 				weightInput.text = entry.Weight.ToString();
 				
