@@ -134,7 +134,8 @@ namespace Chaos.UI.Nodes
 		}
 
 		/// <summary>
-		/// Copies only title, probability and number to spawn; children are not duplicated.
+		/// Copies only title, probability and number to spawn; children are not duplicated. A
+		/// definition node is a root, so there is no parent to take.
 		/// </summary>
 		internal override NodeBase DuplicateNode(Vector2 localPosition, NodeConnection parent)
 		{
@@ -143,14 +144,6 @@ namespace Chaos.UI.Nodes
 			duplicatedNode.probabilityInput.text = probabilityInput.text;
 			duplicatedNode.numberToSpawnInput.text = numberToSpawnInput.text;
 			duplicatedNode.tr.localPosition = localPosition;
-
-			// A definition node is a root and normally has no input, so a parent is only taken
-			// when there is somewhere to plug it in.
-			var input = duplicatedNode.GetInputConnection();
-			if (parent != null && input != null)
-			{
-				parent.TakeConnectionFromNode(input);
-			}
 			NodeManager.Instance.SelectNode(duplicatedNode, true);
 
 			return duplicatedNode;
@@ -194,12 +187,6 @@ namespace Chaos.UI.Nodes
 				titleInput.text = editorNode?.NodeIsValid() == true ? editorNode.NodeName : String.Empty;
 				probabilityInput.text = slot.Probability.ToString(CultureInfo.CurrentCulture);
 				numberToSpawnInput.text = slot.NumberToSpawn.ToString();
-			}
-
-			var input = GetInputConnection();
-			if (parent != null && input != null)
-			{
-				parent.TakeConnectionFromNode(input);
 			}
 		}
 

@@ -5,8 +5,8 @@ using UnityEngine;
 namespace Chaos.Pool
 {
     /// <summary>
-    /// Pools of inactive clones of a template object, one pool per component type. Pools are
-    /// keyed by the type argument, so an object must be freed as the same type it was taken as.
+    /// Pools of inactive clones of a template, one pool per component type. Objects handed out are
+    /// not activated; callers activate them.
     /// </summary>
     public static class InstantiatePool
     {
@@ -14,104 +14,55 @@ namespace Chaos.Pool
         private static readonly Dictionary<Type, Stack<Component>> pools = new Dictionary<Type, Stack<Component>>();
 
         /// <summary>
-        /// Fills the pool for T with count inactive clones of the template, parented beside it.
-        /// Calling this again for the same T replaces the old pool and its template.
+        /// Fills the pool for T with count inactive clones of the template. A second call for the
+        /// same T (a new scene) replaces the old pool and its template.
         /// </summary>
         public static void CreateCollection<T>(GameObject template, int count) where T : Component
         {
-            if (template == null)
-            {
-                throw new ArgumentNullException(nameof(template));
-            }
-
-            Stack<Component> pool = new Stack<Component>(Math.Max(count, 0));
             templates[typeof(T)] = template;
-            pools[typeof(T)] = pool;
-
+            pools[typeof(T)] = new Stack<Component>();
             for (int i = 0; i < count; i++)
             {
                 T obj = CreateInstance<T>(template);
-                IPoolable poolable = obj as IPoolable;
-                if (poolable != null)
+                if (obj is IPoolable poolable)
                 {
                     poolable.IsPooled = true;
                 }
-                pool.Push(obj);
+                pools[typeof(T)].Push(obj);
             }
         }
 
         /// <summary>
-        /// Takes an object out of the pool for T, cloning another from the template when the pool
-        /// is empty. The object is left inactive; the caller activates it.
+        /// Takes one out of the pool, cloning another from the template when the pool is empty.
         /// </summary>
         public static T Get<T>() where T : Component
         {
-            T obj = null;
-
-            Stack<Component> pool;
-            if (pools.TryGetValue(typeof(T), out pool))
-            {
-                // Objects destroyed while pooled (e.g. by a scene change) are skipped.
-                while (obj == null && pool.Count > 0)
-                {
-                    obj = pool.Pop() as T;
-                }
-            }
-
-            if (obj == null)
-            {
-                GameObject template;
-                if (!templates.TryGetValue(typeof(T), out template) || template == null)
-                {
-                    throw new InvalidOperationException($"No pool template for {typeof(T).Name}; call CreateCollection first.");
-                }
-                obj = CreateInstance<T>(template);
-            }
-
-            IPoolable poolable = obj as IPoolable;
-            if (poolable != null)
+            T obj = pools[typeof(T)].Count > 0 ? (T)pools[typeof(T)].Pop() : CreateInstance<T>(templates[typeof(T)]);
+            if (obj is IPoolable poolable)
             {
                 poolable.IsPooled = false;
                 poolable.OnLeavePool();
             }
-
             return obj;
         }
 
         /// <summary>
-        /// Deactivates the object, returns it to the pool for T and sets the reference to null.
-        /// Freeing an object that is already pooled only clears the reference.
+        /// Deactivates the object, puts it back in T's pool and nulls the reference.
         /// </summary>
         public static void Free<T>(ref T obj) where T : Component
         {
-            if (obj == null)
+            if (obj is IPoolable poolable)
             {
-                obj = null;
-                return;
-            }
-
-            IPoolable poolable = obj as IPoolable;
-            if (poolable != null)
-            {
-                if (poolable.IsPooled)
-                {
-                    obj = null;
-                    return;
-                }
                 poolable.OnEnterPool();
                 poolable.IsPooled = true;
             }
 
             obj.gameObject.SetActive(false);
-
-            Stack<Component> pool;
-            if (!pools.TryGetValue(typeof(T), out pool))
+            if (!pools.TryGetValue(typeof(T), out var pool))
             {
-                pool = new Stack<Component>();
-                pools[typeof(T)] = pool;
+                pools[typeof(T)] = pool = new Stack<Component>();
             }
             pool.Push(obj);
-
             obj = null;
         }
 
@@ -119,13 +70,7 @@ namespace Chaos.Pool
         {
             GameObject clone = UnityEngine.Object.Instantiate(template, template.transform.parent);
             clone.SetActive(false);
-
-            T obj = clone.GetComponent<T>();
-            if (obj == null)
-            {
-                throw new InvalidOperationException($"The pool template for {typeof(T).Name} has no {typeof(T).Name} component.");
-            }
-            return obj;
+            return clone.GetComponent<T>();
         }
     }
 }
