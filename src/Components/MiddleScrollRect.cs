@@ -1,3 +1,4 @@
+using System;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
@@ -10,44 +11,20 @@ namespace Chaos.UI
 	/// </summary>
 	public class MiddleScrollRect : ScrollRect
 	{
-		public override void OnBeginDrag(PointerEventData eventData)
+		public override void OnBeginDrag(PointerEventData eventData) => AsLeftButton(eventData, base.OnBeginDrag);
+
+		public override void OnDrag(PointerEventData eventData) => AsLeftButton(eventData, base.OnDrag);
+
+		public override void OnEndDrag(PointerEventData eventData) => AsLeftButton(eventData, base.OnEndDrag);
+
+		private static void AsLeftButton(PointerEventData eventData, Action<PointerEventData> handler)
 		{
 			if (eventData.button != PointerEventData.InputButton.Middle) return;
 
 			eventData.button = PointerEventData.InputButton.Left;
 			try
 			{
-				base.OnBeginDrag(eventData);
-			}
-			finally
-			{
-				eventData.button = PointerEventData.InputButton.Middle;
-			}
-		}
-
-		public override void OnDrag(PointerEventData eventData)
-		{
-			if (eventData.button != PointerEventData.InputButton.Middle) return;
-
-			eventData.button = PointerEventData.InputButton.Left;
-			try
-			{
-				base.OnDrag(eventData);
-			}
-			finally
-			{
-				eventData.button = PointerEventData.InputButton.Middle;
-			}
-		}
-
-		public override void OnEndDrag(PointerEventData eventData)
-		{
-			if (eventData.button != PointerEventData.InputButton.Middle) return;
-
-			eventData.button = PointerEventData.InputButton.Left;
-			try
-			{
-				base.OnEndDrag(eventData);
+				handler(eventData);
 			}
 			finally
 			{

@@ -23,14 +23,7 @@ namespace Chaos.Undo
         /// </summary>
         public void Undo()
         {
-            var node = UndoHandler.FindNode(uid);
-            if (node == null) return;
-
-            for (var i = 0; i < node.nodeConnections.Length; i++)
-            {
-                node.nodeConnections[i].ClearAllConnections();
-            }
-            NodeManager.Instance.RetireNode(node);
+            UndoHandler.RemoveNode(UndoHandler.FindNode(uid));
         }
 
         /// <summary>

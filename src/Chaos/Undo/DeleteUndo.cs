@@ -65,11 +65,7 @@ namespace Chaos.Undo
                 return;
             }
 
-            for (var i = 0; i < node.nodeConnections.Length; i++)
-            {
-                node.nodeConnections[i].ClearAllConnections();
-            }
-            NodeManager.Instance.RetireNode(node);
+            UndoHandler.RemoveNode(node);
         }
     }
 }

@@ -45,9 +45,9 @@ namespace Chaos.Undo
         {
             for (var i = childUids.Length - 1; i >= 0; i--)
             {
-                RemoveNode(UndoHandler.FindNode(childUids[i]));
+                UndoHandler.RemoveNode(UndoHandler.FindNode(childUids[i]));
             }
-            RemoveNode(UndoHandler.FindNode(copyUid));
+            UndoHandler.RemoveNode(UndoHandler.FindNode(copyUid));
         }
 
         /// <summary>
@@ -93,17 +93,6 @@ namespace Chaos.Undo
                     GetChildren(child, children);
                 }
             }
-        }
-
-        private static void RemoveNode(NodeBase node)
-        {
-            if (node == null) return;
-
-            for (var i = 0; i < node.nodeConnections.Length; i++)
-            {
-                node.nodeConnections[i].ClearAllConnections();
-            }
-            NodeManager.Instance.RetireNode(node);
         }
     }
 }

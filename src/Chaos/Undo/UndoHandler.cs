@@ -37,43 +37,36 @@ namespace Chaos.Undo
 
         public static void Undo()
         {
-            if (undoSteps.Count == 0) return;
-
-            var step = undoSteps[undoSteps.Count - 1];
-            undoSteps.RemoveAt(undoSteps.Count - 1);
-
-            isReplaying = true;
-            try
-            {
-                step.Undo();
-            }
-            finally
-            {
-                isReplaying = false;
-            }
-
-            redoSteps.Add(step);
-            LootProfile.Current.OnOptionChanged();
+            Replay(undoSteps, redoSteps, step => step.Undo());
         }
 
         public static void Redo()
         {
-            if (redoSteps.Count == 0) return;
+            Replay(redoSteps, undoSteps, step => step.Redo());
+        }
 
-            var step = redoSteps[redoSteps.Count - 1];
-            redoSteps.RemoveAt(redoSteps.Count - 1);
+        /// <summary>
+        /// Takes the newest step from one history, replays it and moves it to the other; the graph
+        /// changed, so the profile is marked unsaved.
+        /// </summary>
+        private static void Replay(List<IUndoStep> from, List<IUndoStep> to, Action<IUndoStep> replay)
+        {
+            if (from.Count == 0) return;
+
+            var step = from[from.Count - 1];
+            from.RemoveAt(from.Count - 1);
 
             isReplaying = true;
             try
             {
-                step.Redo();
+                replay(step);
             }
             finally
             {
                 isReplaying = false;
             }
 
-            undoSteps.Add(step);
+            to.Add(step);
             LootProfile.Current.OnOptionChanged();
         }
 
@@ -122,6 +115,21 @@ namespace Chaos.Undo
             if (node == null || index < 0 || index >= node.nodeConnections.Length) return null;
 
             return node.nodeConnections[index];
+        }
+
+        /// <summary>
+        /// Unlinks the node from its parent and children and retires it to its pool; nothing for
+        /// a node that is gone.
+        /// </summary>
+        internal static void RemoveNode(NodeBase node)
+        {
+            if (node == null) return;
+
+            for (var i = 0; i < node.nodeConnections.Length; i++)
+            {
+                node.nodeConnections[i].ClearAllConnections();
+            }
+            NodeManager.Instance.RetireNode(node);
         }
     }
 }
