@@ -589,6 +589,7 @@ namespace Chaos.UI
                 retVal.MinScrapAmount = int.Parse(scrapToSpawnMin.text);
                 retVal.MinSecondsBetweenRefresh = int.Parse(refreshSecondsMin.text);
                 retVal.ShouldRefreshContents = refreshContentsToggle.isOn;
+                retVal.IsItemLoot = isItemLoot;
 
                 if (profileType == ProfileType.LootContainer_Advanced)
                 {
@@ -697,6 +698,8 @@ namespace Chaos.UI
 
                 if (profileType == ProfileType.Custom_Advanced)
                 {
+                    (retVal as AdvancedCustomLootProfile).MaximumItems = int.Parse(advItemsToSpawnMax.text);
+
                     List<LootSpawnSlot> lootSpawnSlots = ListPool.Get<LootSpawnSlot>();
                     List<DefinitionNode> sortedItems = ListPool.Get<DefinitionNode>();
                     Singleton<NodeManager>.Instance.GetNodesOfType<DefinitionNode>(ref sortedItems);

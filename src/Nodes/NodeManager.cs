@@ -319,13 +319,12 @@ namespace Chaos.UI.Nodes
         /// <param name="verticalIndex"></param>
         public void GetNodeIndex(Vector2 position, out int horizontalIndex, out int verticalIndex)
         {
-            // This inverts GetNodePosition. With height 600 and offset y 40, highestIndex =
-            // round(560 / 80) = 7. Position (625, 320) gives horizontal round(500 / 250) = 2 and
-            // vertical 7 - round(280 / 80) = 7 - 4 = 3. Positions between grid cells snap to the
-            // nearest index and may fall outside the canvas range.
-            int highestIndex = Mathf.RoundToInt((tr.rect.height - nodeOffset.y) / nodeSpacing.y);
+            // This inverts GetNodePosition. With height 600 and offset y 40, position (625, 320)
+            // gives horizontal round(500 / 250) = 2 and vertical round((600 - 40 - 320) / 80) = 3.
+            // Positions between grid cells snap to the nearest index and may fall outside the
+            // canvas range.
             horizontalIndex = Mathf.RoundToInt((position.x - nodeOffset.x) / nodeSpacing.x);
-            verticalIndex = highestIndex - Mathf.RoundToInt((position.y - nodeOffset.y) / nodeSpacing.y);
+            verticalIndex = Mathf.RoundToInt((tr.rect.height - nodeOffset.y - position.y) / nodeSpacing.y);
         }
 
 
