@@ -47,9 +47,9 @@ namespace Chaos.UI.Components
                 // The node position is converted into the scroll view's local space to compare it
                 // with its rect.
                 var localPosition = scrollTransform.InverseTransformPoint(node.tr.position);
-                // activeSelf may already have been changed earlier in this loop, so the result
-                // depends on list order.
-                if (rect.Contains(localPosition) || node.GetInputConnection()?.nodeBase?.gameObject.activeSelf == true)
+                // A node whose parent node is shown stays shown. The parent's activeSelf may already
+                // have been changed earlier in this loop, so the result depends on list order.
+                if (rect.Contains(localPosition) || node.GetInputConnection()?.connectedTo?.nodeBase?.gameObject.activeSelf == true)
                 {
                     node.gameObject.SetActive(true);
                     continue;

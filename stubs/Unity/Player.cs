@@ -329,7 +329,7 @@ namespace UnityEngine
 
         #region Frame
         /// <summary>
-        /// One frame: Start, Update, coroutines, layout, mesh rebuilds, OnGUI, due destructions, then time moves on.
+        /// One frame: Start, Update, coroutines, LateUpdate, layout, mesh rebuilds, OnGUI, due destructions, then time moves on.
         /// </summary>
         public static void Frame()
         {
@@ -352,6 +352,14 @@ namespace UnityEngine
             }
 
             StepCoroutines();
+
+            foreach (var behaviour in active)
+            {
+                if (behaviour.started && behaviour.isActiveAndEnabled)
+                {
+                    Send(behaviour, "LateUpdate");
+                }
+            }
 
             foreach (var behaviour in behaviours.ToArray())
             {

@@ -265,6 +265,17 @@ namespace UnityEngine.UI
             }
         }
 
+        /// <summary>
+        /// Keeps the content covering the view after anything changed its size or scale.
+        /// </summary>
+        protected virtual void LateUpdate()
+        {
+            if (content)
+            {
+                SetContentCorner(ContentCorner);
+            }
+        }
+
         public virtual void OnBeginDrag(PointerEventData eventData)
         {
             if (eventData.button != PointerEventData.InputButton.Left)
