@@ -29,16 +29,16 @@ namespace Chaos.UI
         }
 
         /// <summary>
-        /// Wired to the confirm button. The name is trimmed; an empty name or one any profile of
+        /// Wired to the confirm button. An empty name or one any profile of
         /// the table already has is refused with a message and the dialog stays open. Otherwise an
         /// advanced custom profile with no spawn slots is added, the dialog closes and onCreated
         /// runs.
         /// </summary>
         public void Create()
         {
-            string profileName = (nameInput.text ?? string.Empty).Trim();
+            string profileName = nameInput.text;
 
-            if (profileName.Length == 0)
+            if (string.IsNullOrEmpty(profileName))
             {
                 PopupHandler.CreatePopupMessage("Enter a name for the custom profile", 5);
                 return;
