@@ -162,7 +162,7 @@ namespace UnityEngine
             {
                 foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (field.IsInitOnly || (field.Attributes & FieldAttributes.NotSerialized) != 0 || !IsSerializable(field.FieldType))
+                    if (field.IsInitOnly || !IsSerializable(field.FieldType))
                     {
                         continue;
                     }

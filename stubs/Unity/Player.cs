@@ -413,8 +413,9 @@ namespace UnityEngine
 
             for (var t = graphic.transform; t != null; t = t.parent)
             {
+                var rect = (RectTransform)t;
                 var mask = t == graphic.transform || t.GetComponent<RectMask2D>() is { isActiveAndEnabled: true };
-                if (mask && !RectTransformUtility.ScreenPointToLocalPointInRectangle((RectTransform)t, point, null, out var local) | !((RectTransform)t).rect.Contains(local))
+                if (mask && !(RectTransformUtility.ScreenPointToLocalPointInRectangle(rect, point, null, out var local) && rect.rect.Contains(local)))
                 {
                     return false;
                 }
@@ -698,7 +699,8 @@ namespace UnityEngine
         private static void Click(string name)
         {
             var selectable = Find<Selectable>(name, go => go.components.FirstOrDefault(c => c is Button or Toggle && ((Behaviour)c).isActiveAndEnabled) as Selectable);
-            MovePointer(ScreenRect(selectable.transform as RectTransform).center());
+            var rect = ScreenRect(selectable.transform as RectTransform);
+            MovePointer(new Vector2(rect.x + rect.width / 2, rect.y + rect.height / 2));
             ((IPointerClickHandler)selectable).OnPointerClick(new PointerEventData { position = Input.mousePosition });
         }
 
@@ -719,8 +721,6 @@ namespace UnityEngine
                     break;
             }
         }
-
-        private static Vector2 center(this Rect r) => new Vector2(r.x + r.width / 2, r.y + r.height / 2);
 
         private static Rect ScreenRect(RectTransform t)
         {
