@@ -80,5 +80,32 @@ namespace Tests
             Redo();
             Assert.Equal(after, Redo());
         }
+
+        [Fact]
+        public void Undo_SecondDragOfSelectedNode_GoesBackToWhereThatDragBegan()
+        {
+            OpenTitled();
+            App.Run("press 890 557 right", "click Add Item Node", "drag 1000 510 1000 610");
+            var before = RuleTable.Graph();
+            App.Run("drag 1000 610 1100 610");
+            var after = RuleTable.Graph();
+
+            Assert.Equal(before, Undo());
+            Assert.Equal(after, Redo());
+        }
+
+        [Fact]
+        public void Undo_PastDeleteWithChildren_ReachesEachEarlierStep()
+        {
+            App.StartWithTable();
+            App.Run("click AddCustom", "type ProfileName boss", "click Create");
+            var steps = new[] { "press 390 511 right|click Add Definition Node", "press 640 534 right|click Add SubSpawn Node",
+                "drag 650 500 600 485", "press 450 480 right|click Delete Node and Children" };
+            var states = steps.Select(step => { var before = RuleTable.Graph(); App.Run(step.Split('|')); return before; }).Reverse().ToList();
+            var after = RuleTable.Graph();
+
+            Assert.Equal(states, steps.Select(_ => Undo()).ToList());
+            Assert.Equal(after, steps.Select(_ => Redo()).ToList().Last());
+        }
     }
 }

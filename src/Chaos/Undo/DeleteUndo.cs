@@ -5,7 +5,8 @@ namespace Chaos.Undo
 {
     /// <summary>
     /// A node deleted, alone or with its children. The node's data is kept as its own
-    /// ToSerializedData gives it, and its parent link as (node uid, connection index).
+    /// ToSerializedData gives it, its parent link as (node uid, connection index), and its
+    /// children's uids so the restored children get them back.
     /// </summary>
     public class DeleteUndo<TNode, TData> : IUndoStep where TNode : NodeBase where TData : class
     {
@@ -18,6 +19,7 @@ namespace Chaos.Undo
         /// </summary>
         private readonly uint parentUid;
         private readonly int parentIndex = -1;
+        private readonly uint[] childUids;
 
         /// <summary>
         /// Built before the node is retired. When the caller has already cleared its links, no
@@ -29,6 +31,7 @@ namespace Chaos.Undo
             data = node.ToSerializedData<TData>();
             localPosition = node.tr.localPosition;
             this.restoreChildren = restoreChildren;
+            childUids = UndoHandler.GetChildUids(node);
 
             var parent = node.GetInputConnection()?.connectedTo;
             if (parent != null)
@@ -49,6 +52,7 @@ namespace Chaos.Undo
             var node = NodeManager.Instance.CreateNode<TNode>(uid);
             node.tr.localPosition = localPosition;
             node.LoadSerializedData(data, UndoHandler.FindConnection(parentUid, parentIndex), restoreChildren);
+            UndoHandler.SetChildUids(node, childUids);
         }
 
         /// <summary>

@@ -1,5 +1,4 @@
-using System.Collections.Generic;
-using Chaos.Pool;
+using System;
 using Chaos.UI.Nodes;
 using UnityEngine;
 
@@ -24,18 +23,7 @@ namespace Chaos.Undo
             copyUid = copy.uid;
             copyPosition = copy.tr.localPosition;
             this.withChildren = withChildren;
-
-            var children = ListPool.Get<NodeBase>();
-            if (withChildren)
-            {
-                GetChildren(copy, children);
-            }
-            childUids = new uint[children.Count];
-            for (var i = 0; i < children.Count; i++)
-            {
-                childUids[i] = children[i].uid;
-            }
-            ListPool.Free(ref children);
+            childUids = withChildren ? UndoHandler.GetChildUids(copy) : Array.Empty<uint>();
         }
 
         /// <summary>
@@ -65,34 +53,7 @@ namespace Chaos.Undo
             if (!withChildren) return;
 
             source.DuplicateNodeAndChildrenRecursive(source, copy);
-
-            var children = ListPool.Get<NodeBase>();
-            GetChildren(copy, children);
-            for (var i = 0; i < children.Count && i < childUids.Length; i++)
-            {
-                children[i].uid = childUids[i];
-            }
-            ListPool.Free(ref children);
-        }
-
-        /// <summary>
-        /// Adds the nodes below node depth-first: female connections in nodeConnections order,
-        /// then each connection's children in connectedNodes order, each before its own children.
-        /// </summary>
-        private static void GetChildren(NodeBase node, List<NodeBase> children)
-        {
-            for (var i = 0; i < node.nodeConnections.Length; i++)
-            {
-                var connection = node.nodeConnections[i];
-                if (!connection.isFemale || !connection.HasChildConnections) continue;
-
-                for (var x = 0; x < connection.connectedNodes.Count; x++)
-                {
-                    var child = connection.connectedNodes[x].nodeBase;
-                    children.Add(child);
-                    GetChildren(child, children);
-                }
-            }
+            UndoHandler.SetChildUids(copy, childUids);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Chaos.Pool;
 using Chaos.UI;
 using Chaos.UI.Nodes;
 
@@ -130,6 +131,59 @@ namespace Chaos.Undo
                 node.nodeConnections[i].ClearAllConnections();
             }
             NodeManager.Instance.RetireNode(node);
+        }
+
+        /// <summary>
+        /// The uids of the nodes below node, in the order GetChildren gives, which is the order
+        /// duplicating or loading a subtree creates its nodes in.
+        /// </summary>
+        internal static uint[] GetChildUids(NodeBase node)
+        {
+            var children = ListPool.Get<NodeBase>();
+            GetChildren(node, children);
+            var uids = new uint[children.Count];
+            for (var i = 0; i < children.Count; i++)
+            {
+                uids[i] = children[i].uid;
+            }
+            ListPool.Free(ref children);
+
+            return uids;
+        }
+
+        /// <summary>
+        /// Hands the nodes below a rebuilt node back the uids GetChildUids gave for the earlier
+        /// ones, so the steps that name them find them again.
+        /// </summary>
+        internal static void SetChildUids(NodeBase node, uint[] uids)
+        {
+            var children = ListPool.Get<NodeBase>();
+            GetChildren(node, children);
+            for (var i = 0; i < children.Count && i < uids.Length; i++)
+            {
+                children[i].uid = uids[i];
+            }
+            ListPool.Free(ref children);
+        }
+
+        /// <summary>
+        /// Adds the nodes below node depth-first: female connections in nodeConnections order,
+        /// then each connection's children in connectedNodes order, each before its own children.
+        /// </summary>
+        private static void GetChildren(NodeBase node, List<NodeBase> children)
+        {
+            for (var i = 0; i < node.nodeConnections.Length; i++)
+            {
+                var connection = node.nodeConnections[i];
+                if (!connection.isFemale || !connection.HasChildConnections) continue;
+
+                for (var x = 0; x < connection.connectedNodes.Count; x++)
+                {
+                    var child = connection.connectedNodes[x].nodeBase;
+                    children.Add(child);
+                    GetChildren(child, children);
+                }
+            }
         }
     }
 }
