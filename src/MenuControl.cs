@@ -165,7 +165,7 @@ namespace Chaos.UI
 
             if (saveAs)
             {
-                path = FileBrowser.SaveFile("Save AlphaLoot Loot Table", "alphaloot_loottable", "json", Filter);
+                path = FileBrowser.SaveFile("Save AlphaLoot Loot Table", "", "alphaloot_loottable", Filter);
                 if (string.IsNullOrEmpty(path))
                 {
                     return;

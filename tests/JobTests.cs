@@ -280,6 +280,7 @@ namespace Tests
             shown += App.Run("click StoreChanges", "click SaveAs", Path.Combine(dir, "copy"), "click SaveAs", Path.Combine(dir, "missing", "x.json"), "show");
             Assert.Contains("\"MaxScrapAmount\": 9", File.ReadAllText(Path.Combine(dir, "copy.json")));
             Assert.Contains("\"Could not find a part of the path", shown);
+            Assert.Contains("| name: alphaloot_loottable |", shown);
             Clean(shown);
         }
 

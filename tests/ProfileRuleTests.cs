@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using Chaos.Data;
 using Chaos.UI;
 using Newtonsoft.Json;
@@ -55,6 +56,16 @@ namespace Tests
             var slots = LootProfile.Current.ToSerializedData<DataTable.AdvancedLootContainerProfile>().LootSpawnSlots;
 
             Assert.Equal(new[] { 0.5f, 1f }, slots.Select(s => s.Probability));
+        }
+
+        [Fact]
+        public void SimpleList_AfterItsButtonsServedAGraph_ShowsTableOrder()
+        {
+            App.StartWithTable();
+            var shown = App.Run("click crate_basic", "click AddItem", "type Search stones", "click Stones", "click AddItem", "type Search cloth", "click Cloth",
+                "click StoreChanges", "click crate_normal", "click crate_basic", "show");
+
+            Assert.Equal(new[] { "wood", "bandage", "stones", "cloth" }, Regex.Matches(shown, @"ItemButton.* image (\S+) button").Select(m => m.Groups[1].Value));
         }
 
         [Theory]

@@ -111,6 +111,7 @@ namespace Chaos.UI.Nodes
 		{
 			var button = InstantiatePool.Get<ItemButton>();
 			button.transform.SetParent(content, false);
+			button.transform.SetAsLastSibling();
 			button.transform.localScale = Vector3.one;
 			button.gameObject.SetActive(true);
 			button.Setup(item, this);

@@ -333,6 +333,8 @@ namespace UnityEngine
         /// </summary>
         public static void Frame()
         {
+            // The event system raycasts the pointer every frame, so what opens or closes under it enters or exits.
+            MovePointer(Input.mousePosition);
             var active = behaviours.ToArray();
             foreach (var behaviour in active)
             {
@@ -700,8 +702,7 @@ namespace UnityEngine
         {
             var selectable = Find<Selectable>(name, go => go.components.FirstOrDefault(c => c is Button or Toggle && ((Behaviour)c).isActiveAndEnabled) as Selectable);
             var rect = ScreenRect(selectable.transform as RectTransform);
-            MovePointer(new Vector2(rect.x + rect.width / 2, rect.y + rect.height / 2));
-            ((IPointerClickHandler)selectable).OnPointerClick(new PointerEventData { position = Input.mousePosition });
+            Press(new Vector2(rect.x + rect.width / 2, rect.y + rect.height / 2), PointerEventData.InputButton.Left);
         }
 
         private static void TypeInto(string name, string text)

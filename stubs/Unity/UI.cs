@@ -114,6 +114,7 @@ namespace UnityEngine.UI
 
     /// <summary>
     /// Takes the press so that it does not fall through to a parent, as Unity's selectables do.
+    /// Buttons and toggles act on the left button only.
     /// </summary>
     public class Selectable : MonoBehaviour, IPointerDownHandler
     {
@@ -131,7 +132,7 @@ namespace UnityEngine.UI
 
         public void OnPointerClick(PointerEventData eventData)
         {
-            if (isActiveAndEnabled && IsInteractable())
+            if (eventData.button == PointerEventData.InputButton.Left && isActiveAndEnabled && IsInteractable())
             {
                 onClick.Invoke();
             }
@@ -163,7 +164,7 @@ namespace UnityEngine.UI
 
         public void OnPointerClick(PointerEventData eventData)
         {
-            if (isActiveAndEnabled && IsInteractable())
+            if (eventData.button == PointerEventData.InputButton.Left && isActiveAndEnabled && IsInteractable())
             {
                 isOn = !isOn;
             }
