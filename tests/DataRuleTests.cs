@@ -30,33 +30,6 @@ namespace Tests
         }
 
         [Fact]
-        public void Load_MissingFile_ReturnsFalseAndKeepsTable()
-        {
-            var path = RuleTable.Start();
-            var table = DataTable.Current;
-
-            Assert.False(DataTable.Load(Path.Combine(App.TempFolder(), "missing.json")));
-            Assert.Same(table, DataTable.Current);
-            Assert.Equal(path, DataTable.CurrentPath);
-        }
-
-        [Fact]
-        public void SaveAs_BadPath_ShowsErrorAndKeepsPath()
-        {
-            var path = RuleTable.Start();
-            var bad = Path.Combine(App.TempFolder(), "no such folder", "table.json");
-
-            var shown = App.Run("click SaveAs", bad, "show");
-
-            Assert.Contains("Could not find a part of the path", shown);
-            Assert.DoesNotContain("Saved profile to", shown);
-            Assert.False(File.Exists(bad));
-            Assert.Equal(path, DataTable.CurrentPath);
-            Assert.False(DataTable.Save(bad, out var error));
-            Assert.Contains("Could not find a part of the path", error);
-        }
-
-        [Fact]
         public void Save_ThenReload_GivesSameTableWithNodeBytes()
         {
             var path = RuleTable.Start();

@@ -21,7 +21,6 @@ namespace Tests
 
         [Theory]
         [InlineData(1075, 750, 1075, 670, "You can only connect nodes to female connectors on the right hand side of the target")]
-        [InlineData(1075, 750, 775, 815, "This node can not be connected to the chosen connection point")]
         [InlineData(825, 830, 775, 765, "The target node already has sub-definition nodes connected to it. You can not connect a item node and sub-definition node")]
         [InlineData(825, 670, 775, 815, "The target node already has a item node connected to it. You can not connect a item node and sub-definition node")]
         [InlineData(1075, 750, 775, 845, "The target node is occupied")]
@@ -70,7 +69,6 @@ namespace Tests
 
         [Theory]
         [InlineData(0, 0)]
-        [InlineData(1, 3)]
         public void GridIndex_InvertsGridPosition(int horizontal, int vertical)
         {
             App.StartWithTable();

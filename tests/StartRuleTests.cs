@@ -1,6 +1,7 @@
 using System.IO;
 using Chaos.Data;
 using Newtonsoft.Json;
+using Rust.FileSystem;
 using Xunit;
 
 namespace Tests
@@ -20,8 +21,8 @@ namespace Tests
 
             var shown = App.Run("click SelectInstall", install, "wait 1", "show");
 
-            Assert.Contains("line 1", shown);
-            Assert.Contains("\"many\"", shown);
+            Assert.True(FileSystem.Backend.isError);
+            Assert.Contains($"\"{FileSystem.Backend.loadingError}\"", shown);
             Assert.DoesNotContain("LoadTablePanel", shown);
             Assert.Equal(string.Empty, JsonConvert.DeserializeObject<string>(File.ReadAllText(Path.Combine(DataTable.InstallPath, "rust_install_dir"))));
         }

@@ -83,7 +83,6 @@ namespace Chaos.UI.Nodes
 		{
 			itemButtons.Remove(button);
 			InstantiatePool.Free(ref button);
-			LootProfile.Current.OnOptionChanged();
 		}
 
 		/// <summary>

@@ -24,7 +24,6 @@ namespace TMPro
         private string m_Text = string.Empty;
 
         public UnityEvent<string> onValueChanged = new UnityEvent<string>();
-        public UnityEvent<string> onEndEdit = new UnityEvent<string>();
 
         /// <summary>
         /// Setting a new text fires onValueChanged, as typing does.

@@ -12,9 +12,7 @@ namespace UnityEngine.EventSystems
 
         public InputButton button;
         public Vector2 position;
-        public Vector2 pressPosition;
         public Vector2 delta;
-        public bool dragging;
 
         /// <summary>
         /// The root canvas is in screen space, so no camera takes part.

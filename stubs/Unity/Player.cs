@@ -523,7 +523,7 @@ namespace UnityEngine
         {
             MovePointer(point);
             var hit = TopmostAt(point);
-            var eventData = new PointerEventData { button = button, position = point, pressPosition = point };
+            var eventData = new PointerEventData { button = button, position = point };
             var pressed = FindHandler<IPointerDownHandler>(hit);
             Execute<IPointerDownHandler>(pressed, h => h.OnPointerDown(eventData));
             pressed ??= FindHandler<IPointerClickHandler>(hit);
@@ -541,12 +541,11 @@ namespace UnityEngine
         {
             MovePointer(from);
             var hit = TopmostAt(from);
-            var eventData = new PointerEventData { button = button, position = from, pressPosition = from };
+            var eventData = new PointerEventData { button = button, position = from };
             Execute<IPointerDownHandler>(FindHandler<IPointerDownHandler>(hit), h => h.OnPointerDown(eventData));
             var dragged = FindHandler<IDragHandler>(hit);
             if (dragged != null)
             {
-                eventData.dragging = true;
                 Execute<IBeginDragHandler>(dragged, h => h.OnBeginDrag(eventData));
                 const int steps = 4;
                 for (int i = 1; i <= steps; i++)
@@ -587,7 +586,7 @@ namespace UnityEngine
         public static void Execute(string line)
         {
             var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            if (words.Length == 0 || words[0].StartsWith("#"))
+            if (words.Length == 0)
             {
                 return;
             }
@@ -712,7 +711,6 @@ namespace UnityEngine
             {
                 case TMP_InputField input:
                     input.text = text;
-                    input.onEndEdit.Invoke(text);
                     break;
                 case TMP_Dropdown dropdown:
                     dropdown.value = int.Parse(text, CultureInfo.InvariantCulture);

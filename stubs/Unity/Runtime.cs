@@ -35,7 +35,6 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width => 1920;
         public static int height => 1080;
     }
 
@@ -70,7 +69,6 @@ namespace UnityEngine
 
         public int width { get; }
         public int height { get; }
-        public TextureFormat format { get; }
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.ARGB32, false) { }
 
@@ -78,13 +76,11 @@ namespace UnityEngine
         {
             this.width = width;
             this.height = height;
-            format = textureFormat;
             pixels = new Color[width * height];
             name = string.Empty;
         }
 
         public void SetPixel(int x, int y, Color color) => pixels[y * width + x] = color;
-        public Color GetPixel(int x, int y) => pixels[y * width + x];
 
         /// <summary>
         /// There is no graphics card to upload to; the pixels are kept as set.

@@ -23,7 +23,6 @@ namespace UnityEngine.UI
         internal readonly List<int> indices = new List<int>();
 
         public int currentVertCount => vertices.Count;
-        public int currentIndexCount => indices.Count;
 
         public void Clear()
         {
@@ -176,16 +175,17 @@ namespace UnityEngine.UI
         [SerializeField]
         private float m_Value;
 
-        public float minValue = 0f;
-        public float maxValue = 1f;
         public UnityEvent<float> onValueChanged = new UnityEvent<float>();
 
+        /// <summary>
+        /// Kept within Unity's default range, 0 to 1.
+        /// </summary>
         public float value
         {
             get => m_Value;
             set
             {
-                var clamped = Mathf.Clamp(value, minValue, maxValue);
+                var clamped = Mathf.Clamp(value, 0f, 1f);
                 if (m_Value != clamped)
                 {
                     m_Value = clamped;

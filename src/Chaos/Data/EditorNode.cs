@@ -14,7 +14,7 @@ namespace Chaos.Data
         /// <summary>
         /// First byte of the serialized layout; bytes with any other version are not read.
         /// </summary>
-        private const byte FormatVersion = 1;
+        private const byte FORMAT_VERSION = 1;
 
         private bool isValid;
 
@@ -66,7 +66,7 @@ namespace Chaos.Data
             {
                 using (BinaryWriter writer = new BinaryWriter(stream, Encoding.UTF8))
                 {
-                    writer.Write(FormatVersion);
+                    writer.Write(FORMAT_VERSION);
                     writer.Write(node.isValid);
                     writer.Write(node.Position.x);
                     writer.Write(node.Position.y);
@@ -95,7 +95,7 @@ namespace Chaos.Data
                 using (MemoryStream stream = new MemoryStream(bytes, false))
                 using (BinaryReader reader = new BinaryReader(stream, Encoding.UTF8))
                 {
-                    if (reader.ReadByte() != FormatVersion)
+                    if (reader.ReadByte() != FORMAT_VERSION)
                     {
                         return null;
                     }

@@ -6,31 +6,21 @@ namespace Chaos.Extensions
     {
         /// <summary>
         /// Substring test using the invariant culture and the given compare options, e.g.
-        /// CompareOptions.OrdinalIgnoreCase for a case-insensitive search. Null strings never
-        /// match.
+        /// CompareOptions.OrdinalIgnoreCase for a case-insensitive search.
         /// </summary>
         public static bool Contains(this string source, string value, CompareOptions options)
         {
-            if (source == null || value == null)
-            {
-                return false;
-            }
             return CultureInfo.InvariantCulture.CompareInfo.IndexOf(source, value, options) >= 0;
         }
 
         /// <summary>
-        /// Joins the items as an English list: "a", "a and b", "a, b and c". An empty or null
-        /// array gives an empty string.
+        /// Joins the items as an English list: "a", "a and b", "a, b and c".
         /// </summary>
         public static string ToSentence(this string[] items)
         {
-            if (items == null || items.Length == 0)
-            {
-                return string.Empty;
-            }
             if (items.Length == 1)
             {
-                return items[0] ?? string.Empty;
+                return items[0];
             }
             return string.Join(", ", items, 0, items.Length - 1) + " and " + items[items.Length - 1];
         }

@@ -32,11 +32,6 @@ namespace Chaos.Pool
         /// </summary>
         public static void Free<T>(ref List<T> list)
         {
-            if (list == null)
-            {
-                return;
-            }
-
             list.Clear();
             GetPool<T>().Push(list);
             list = null;
