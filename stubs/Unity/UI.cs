@@ -113,7 +113,7 @@ namespace UnityEngine.UI
 
     /// <summary>
     /// Takes the press so that it does not fall through to a parent, as Unity's selectables do.
-    /// Buttons and toggles act on the left button only.
+    /// Buttons and toggles act on a left click only, when active and interactable.
     /// </summary>
     public class Selectable : MonoBehaviour, IPointerDownHandler
     {
@@ -121,6 +121,8 @@ namespace UnityEngine.UI
         public ColorBlock colors = ColorBlock.defaultColorBlock;
 
         public bool IsInteractable() => interactable;
+
+        protected bool TakesClick(PointerEventData eventData) => eventData.button == PointerEventData.InputButton.Left && isActiveAndEnabled && IsInteractable();
 
         public virtual void OnPointerDown(PointerEventData eventData) { }
     }
@@ -131,7 +133,7 @@ namespace UnityEngine.UI
 
         public void OnPointerClick(PointerEventData eventData)
         {
-            if (eventData.button == PointerEventData.InputButton.Left && isActiveAndEnabled && IsInteractable())
+            if (TakesClick(eventData))
             {
                 onClick.Invoke();
             }
@@ -163,7 +165,7 @@ namespace UnityEngine.UI
 
         public void OnPointerClick(PointerEventData eventData)
         {
-            if (eventData.button == PointerEventData.InputButton.Left && isActiveAndEnabled && IsInteractable())
+            if (TakesClick(eventData))
             {
                 isOn = !isOn;
             }

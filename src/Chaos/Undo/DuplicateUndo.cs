@@ -1,4 +1,3 @@
-using System;
 using Chaos.UI.Nodes;
 using UnityEngine;
 
@@ -23,7 +22,7 @@ namespace Chaos.Undo
             copyUid = copy.uid;
             copyPosition = copy.tr.localPosition;
             this.withChildren = withChildren;
-            childUids = withChildren ? UndoHandler.GetChildUids(copy) : Array.Empty<uint>();
+            childUids = UndoHandler.GetChildUids(copy);
         }
 
         /// <summary>
