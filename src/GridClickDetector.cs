@@ -42,7 +42,7 @@ namespace Chaos.UI
 
         /// <summary>
         /// The drag texture is built here, not in Awake, so a dragBoxColor changed while the object
-        /// was disabled is used next time.
+        /// was disabled is used next time; OnDisable destroys the old one.
         /// </summary>
         private void OnEnable()
         {
@@ -52,6 +52,11 @@ namespace Chaos.UI
             style.border.top = 1;
             style.border.left = 1;
             style.border.right = 1;
+        }
+
+        private void OnDisable()
+        {
+            Destroy(style.normal.background);
         }
 
         /// <summary>
@@ -152,7 +157,7 @@ namespace Chaos.UI
                             // SubSpawn and definition nodes get their tier and position from where
                             // they were dropped. Position is passed by ref because Load advances
                             // it while laying out the child nodes.
-                            Singleton<NodeManager>.Instance.GetNodeIndex((Vector2)subNode.tr.position, out int tier, out int position);
+                            Singleton<NodeManager>.Instance.GetNodeIndex((Vector2)subNode.tr.localPosition, out int tier, out int position);
                             subNode.Load(subEntry, null, tier, ref position, true);
                             subNode.SelectNodeTree();
                         }
@@ -161,7 +166,7 @@ namespace Chaos.UI
                         var definitionNode = CreateRootNode<DefinitionNode, DataTable.LootSpawnSlot>(path, out DataTable.LootSpawnSlot definitionEntry);
                         if (definitionNode != null)
                         {
-                            Singleton<NodeManager>.Instance.GetNodeIndex((Vector2)definitionNode.tr.position, out int tier, out int position);
+                            Singleton<NodeManager>.Instance.GetNodeIndex((Vector2)definitionNode.tr.localPosition, out int tier, out int position);
                             definitionNode.Load(definitionEntry, tier, ref position, true);
                             definitionNode.SelectNodeTree();
                         }
@@ -182,7 +187,7 @@ namespace Chaos.UI
             if (DataTable.Load(filePath, out t2))
             {
                 T1 node = Singleton<NodeManager>.Instance.CreateNode<T1>(0u);
-                node.tr.position = node.tr.parent.InverseTransformPoint(Input.mousePosition);
+                node.tr.localPosition = node.tr.parent.InverseTransformPoint(Input.mousePosition);
                 return node;
             }
             else

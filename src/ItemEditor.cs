@@ -197,35 +197,43 @@ namespace Chaos.UI
         {
             if (isLoading) return;
 
-            // int.Parse throws on empty or non-numeric text, so clearing the field mid-edit raises
-            // an exception here.
-            var newAmountMin = int.Parse(amountMin.text);
-            editingItem.item.MinAmount = newAmountMin;
+            // Empty or non-numeric text, such as a cleared field or a lone minus sign mid-edit, is
+            // not written; the item keeps its value until a number is typed.
+            if (int.TryParse(amountMin.text, out var newAmountMin))
+            {
+                editingItem.item.MinAmount = newAmountMin;
+            }
         }
 
         public void OnAmountMaxChanged()
         {
             if (isLoading) return;
 
-            var newAmountMax = int.Parse(amountMax.text);
-            editingItem.item.MaxAmount = newAmountMax;
+            if (int.TryParse(amountMax.text, out var newAmountMax))
+            {
+                editingItem.item.MaxAmount = newAmountMax;
+            }
         }
 
         public void OnConditionMinChanged()
         {
             if (isLoading) return;
 
-            var newCondition = int.Parse(conditionMin.text);
             // A typed 50 is stored as 0.5.
-            editingItem.item.Condition.MinCondition = newCondition * 0.01f;
+            if (int.TryParse(conditionMin.text, out var newCondition))
+            {
+                editingItem.item.Condition.MinCondition = newCondition * 0.01f;
+            }
         }
 
         public void OnConditionMaxChanged()
         {
             if (isLoading) return;
 
-            var newCondition = int.Parse(conditionMax.text);
-            editingItem.item.Condition.MaxCondition = newCondition * 0.01f;
+            if (int.TryParse(conditionMax.text, out var newCondition))
+            {
+                editingItem.item.Condition.MaxCondition = newCondition * 0.01f;
+            }
         }
 
         public void OnBlueprintChanceChanged()
@@ -242,8 +250,10 @@ namespace Chaos.UI
 
             // Only reachable when the weight row is shown, which LoadItem does only for weighted
             // entries.
-            var newWeight = int.Parse(weight.text);
-            (editingItem.item as Chaos.Data.DataTable.ItemAmountWeighted).Weight = newWeight;
+            if (int.TryParse(weight.text, out var newWeight))
+            {
+                (editingItem.item as Chaos.Data.DataTable.ItemAmountWeighted).Weight = newWeight;
+            }
         }
 
         public void OnItemNameChanged()
@@ -257,9 +267,11 @@ namespace Chaos.UI
         {
             if (isLoading) return;
 
-            // Skin IDs are unsigned 64-bit, so a negative value fails to parse.
-            var newSkin = ulong.Parse(skin.text);
-            editingItem.item.SkinID = newSkin;
+            // Skin IDs are unsigned 64-bit, so a negative value fails to parse and is not written.
+            if (ulong.TryParse(skin.text, out var newSkin))
+            {
+                editingItem.item.SkinID = newSkin;
+            }
         }
 
         public void OnDontMultiplyChanged()

@@ -243,9 +243,11 @@ namespace Chaos.UI
             {
                 for (int i = 0; i < lootSpawn.SubSpawn?.Length; i++)
                 {
-                    // The null-conditional passes null on to the next call when a subspawn entry
-                    // is missing.
-                    MultiplyLootSpawnSlotRecursive(lootSpawn.SubSpawn[i]?.Category, allShortnames, multiplier);
+                    // A subspawn entry with no category is skipped.
+                    if (lootSpawn.SubSpawn[i]?.Category != null)
+                    {
+                        MultiplyLootSpawnSlotRecursive(lootSpawn.SubSpawn[i].Category, allShortnames, multiplier);
+                    }
                 }
             }
         }

@@ -245,10 +245,14 @@ namespace Chaos.UI
             }
             else
             {
-                // A null SubSpawn makes the bound null, so the loop does not run.
+                // A null SubSpawn makes the bound null, so the loop does not run; an entry with no
+                // category is skipped.
                 for (int i = 0; i < lootSpawn.SubSpawn?.Length; i++)
                 {
-                    RemoveFromLootSpawnSlotRecursive(lootSpawn.SubSpawn[i]?.Category, allShortnames);
+                    if (lootSpawn.SubSpawn[i]?.Category != null)
+                    {
+                        RemoveFromLootSpawnSlotRecursive(lootSpawn.SubSpawn[i].Category, allShortnames);
+                    }
                 }
             }
         }

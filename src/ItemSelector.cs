@@ -80,8 +80,7 @@ namespace Chaos.UI
         }
 
         /// <summary>
-        /// Opens with no target node. OnSelectItem dereferences itemNode, so a selection made in
-        /// this mode has no node to add to.
+        /// Opens with no target node, so a selection made in this mode only closes the panel.
         /// </summary>
         public void OpenPanel()
         {
@@ -133,6 +132,11 @@ namespace Chaos.UI
         public void OnSelectItem(string shortname)
         {
             ClosePanel();
+
+            if (itemNode == null)
+            {
+                return;
+            }
 
             if (itemNode.isStatic)
             {

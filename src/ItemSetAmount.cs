@@ -239,7 +239,8 @@ namespace Chaos.UI
         /// <summary>
         /// A spawn node that has items is edited directly and its SubSpawn entries are not visited.
         /// Only a node with zero items descends into SubSpawn categories. A null SubSpawn array
-        /// makes the lifted comparison false, so the loop body never runs.
+        /// makes the lifted comparison false, so the loop body never runs; an entry with no
+        /// category is skipped.
         /// </summary>
         private void SetAmountSpawnSlotRecursive(LootSpawn lootSpawn, string[] allShortnames, int min, int max)
         {
@@ -260,7 +261,10 @@ namespace Chaos.UI
             {
                 for (var i = 0; i < lootSpawn.SubSpawn?.Length; i++)
                 {
-                    SetAmountSpawnSlotRecursive(lootSpawn.SubSpawn[i]?.Category, allShortnames, min, max);
+                    if (lootSpawn.SubSpawn[i]?.Category != null)
+                    {
+                        SetAmountSpawnSlotRecursive(lootSpawn.SubSpawn[i].Category, allShortnames, min, max);
+                    }
                 }
             }
         }

@@ -117,25 +117,39 @@ namespace Chaos.UI
 
         public void Load()
         {
-            string path = FileBrowser.OpenSingleFile("Select a AlphaLoot loot table file", string.Empty, Filter);
-            if (!string.IsNullOrEmpty(path))
+            System.Action load = delegate ()
             {
-                if (DataTable.Load(path))
+                string path = FileBrowser.OpenSingleFile("Select a AlphaLoot loot table file", string.Empty, Filter);
+                if (!string.IsNullOrEmpty(path))
                 {
-                    // The profile is reset only after the new table loads, so a failed load leaves
-                    // the current edit untouched.
-                    LootProfile.Current?.Reset();
-                    ProfilePopulator.Instance.Toggle(false);
-                    ContainerListPopulator.Instance.LoadContainers();
-                    ContainerListPopulator.Instance.Toggle(true);
-                    loadProfilePanel.SetActive(false);
-                    toolbar.SetActive(true);
+                    if (DataTable.Load(path))
+                    {
+                        // The profile is reset only after the new table loads, so a failed load leaves
+                        // the current edit untouched.
+                        LootProfile.Current?.Reset();
+                        ProfilePopulator.Instance.Toggle(false);
+                        ContainerListPopulator.Instance.LoadContainers();
+                        ContainerListPopulator.Instance.Toggle(true);
+                        loadProfilePanel.SetActive(false);
+                        toolbar.SetActive(true);
+                    }
+                    else
+                    {
+                        errorText.text = "Failed to load loot table json. Is it invalid?";
+                        errorText.gameObject.SetActive(true);
+                    }
                 }
-                else
-                {
-                    errorText.text = "Failed to load loot table json. Is it invalid?";
-                    errorText.gameObject.SetActive(true);
-                }
+            };
+
+            // Loading another table drops the open profile, so its unsaved edits are confirmed
+            // first, as Save does.
+            if (LootProfile.Current?.HasUnsavedChanges ?? false)
+            {
+                ActionConfirmMenu.RegisterAction("The current loot profile has unsaved changes.\n\nDo you want to continue?", load);
+            }
+            else
+            {
+                load();
             }
         }
 

@@ -85,6 +85,10 @@ namespace Tests
             shown = App.Run("click Load", Table("{ not json"), "show");
             Assert.Contains("\"Failed to load loot table json. Is it invalid?\"", shown);
             Assert.Equal("T", DataTable.Current.ProfileName);
+            shown += App.Run("click crate_a", "type ScrapMax 9", "click Load", "show");
+            Assert.Contains("\"The current loot profile has unsaved changes.", shown);
+            shown += App.Run("click Confirm", Table("{\"ProfileName\":\"U\"}"));
+            Assert.Equal("U", DataTable.Current.ProfileName);
             Clean(shown);
         }
 
@@ -167,6 +171,7 @@ namespace Tests
         {
             App.StartWithTable();
             var shown = App.Run("click crate_basic", "click AddItem", "type Search rop", "click Rope", "click ItemButton(Clone)#3",
+                "type AmountMin -", "type AmountMax", "type ConditionMax", "type Weight", "type Skin",
                 "type AmountMax 7", "type ConditionMin 50", "press 100 100", "click Delete#1", "click Confirm", "show");
             InOrder(shown, "\"Store Changes\" button glow", "image bandage button", "image rope button", "\"x7\"");
             Assert.DoesNotContain("image wood", shown);
@@ -174,6 +179,7 @@ namespace Tests
             var items = DataTable.Current.loot_simple["crate_basic"].Items;
             Assert.Equal(new[] { "bandage", "rope" }, items.Select(i => i.Shortname));
             Assert.Equal((7f, 0.5f, 1), (items[1].MaxAmount, items[1].Condition.MinCondition, items[1].Weight));
+            Assert.Equal((1f, 1f, 0ul), (items[1].MinAmount, items[1].Condition.MaxCondition, items[1].SkinID));
             Clean(shown);
         }
 
@@ -191,6 +197,13 @@ namespace Tests
             Assert.Equal(3, slots.Length);
             Assert.Empty(slots[0].LootDefinition.Items);
             Assert.Equal("rifle.ak", slots[2].LootDefinition.Items.Single().Shortname);
+            // A click on a linked input leaves its curve to the parent; an exported node is imported under the
+            // pointer on a scrolled grid.
+            var file = Path.Combine(App.TempFolder(), "rifle");
+            shown += App.Run("click crate_normal", "press 825 750", "drag 960 730 960 600", "press 925 830 right", "click Export Node", file,
+                "drag 1800 400 1500 300 middle", "press 1300 250 right", "click Import Node", file + ".itemnode", "show");
+            InOrder(shown, "SubSpawnNode(Clone) [525,585 200x70]", "Input [517,612 16x16] mesh 40 vertices");
+            Assert.Contains("ItemNode(Clone) [1310,130 200x70]", shown);
             Clean(shown);
         }
 

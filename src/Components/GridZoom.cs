@@ -36,8 +36,9 @@ namespace Chaos.UI.Components
 				// Zooms only while the pointer is over the scroll view.
 				if (scrollViewTr.rect.Contains(scrollViewTr.InverseTransformPoint(Input.mousePosition)))
 				{
-					// Uniform scale, kept between minZoom and maxZoom.
-					scrollView.content.localScale = ((Vector2)(scrollView.content.localScale + Vector3.one * v)).Clamp(minZoom, maxZoom);
+					// Uniform scale, kept between minZoom and maxZoom; z stays 1.
+					var scale = ((Vector2)(scrollView.content.localScale + Vector3.one * v)).Clamp(minZoom, maxZoom);
+					scrollView.content.localScale = new Vector3(scale.x, scale.y, 1);
 				}
 			}
 		}

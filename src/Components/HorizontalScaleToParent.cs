@@ -40,8 +40,9 @@ namespace Chaos.UI.Components
 
 		private void CheckUpdate()
 		{
-			// Without a VerticalLayoutGroup the full parent width is used.
-			var width = _parentRectTransform.rect.width - (_verticalLayoutGroup?.padding?.left ?? -_verticalLayoutGroup?.padding?.right ?? 0);
+			// Without a VerticalLayoutGroup the full parent width is used; with one, its left and
+			// right padding are taken off.
+			var width = _parentRectTransform.rect.width - ((_verticalLayoutGroup?.padding?.left ?? 0) + (_verticalLayoutGroup?.padding?.right ?? 0));
 			// sizeDelta is written only when the width has changed.
 			if (width != lastTargetWidth)
 			{

@@ -55,18 +55,19 @@ namespace Chaos.UI.Nodes
                 return;
             }
 
-            if (eventData.button == PointerEventData.InputButton.Left)
-            {
-                isDragging = true;
-            }
+            // A press starts no drag: the first left-button drag step does, so a click released
+            // without dragging leaves no preview curve behind.
+            isDragging = false;
         }
 
         public void OnDrag(PointerEventData eventData)
         {
-            if (isFemale || !isDragging)
+            if (isFemale || eventData.button != PointerEventData.InputButton.Left)
             {
                 return;
             }
+
+            isDragging = true;
 
             // Dragging out of a linked input breaks the link first and records that, so undo can
             // restore it.

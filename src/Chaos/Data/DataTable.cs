@@ -418,7 +418,7 @@ namespace Chaos.Data
                 listCopy.AddRange(Items);
 
                 int i = 0;
-                while (i < items)
+                while (i < items && listCopy.Count > 0)
                 {
                     // Roll in [0, total) against a running remainder: with weights 3,1 the total
                     // is 4; the first item wins on rolls 1..3 (remainder 1), the second only on 0.
@@ -534,7 +534,7 @@ namespace Chaos.Data
                 listCopy.AddRange(Items);
 
                 int i = 0;
-                while (i < items)
+                while (i < items && listCopy.Count > 0)
                 {
                     int num = listCopy.Sum(x => x.Weight);
                     int num3 = UnityEngine.Random.Range(0, num);
@@ -634,7 +634,7 @@ namespace Chaos.Data
                 listCopy.AddRange(Items);
 
                 int i = 0;
-                while (i < items)
+                while (i < items && listCopy.Count > 0)
                 {
                     int num = listCopy.Sum(x => x.Weight);
                     int num3 = UnityEngine.Random.Range(0, num);
