@@ -261,18 +261,18 @@ namespace Chaos.UI.Nodes
             // returned to any pool.
             if (nodeBase is DefinitionNode)
             {
-                DefinitionNode dn = nodeBase as DefinitionNode;
-                InstantiatePool.Free(ref dn);
+                DefinitionNode definitionNode = nodeBase as DefinitionNode;
+                InstantiatePool.Free(ref definitionNode);
             }
             else if (nodeBase is SubSpawnNode)
             {
-                SubSpawnNode dn = nodeBase as SubSpawnNode;
-                InstantiatePool.Free(ref dn);
+                SubSpawnNode subSpawnNode = nodeBase as SubSpawnNode;
+                InstantiatePool.Free(ref subSpawnNode);
             }
             else if (nodeBase is ItemNode)
             {
-                ItemNode dn = nodeBase as ItemNode;
-                InstantiatePool.Free(ref dn);
+                ItemNode itemNode = nodeBase as ItemNode;
+                InstantiatePool.Free(ref itemNode);
             }
 
             activeNodes.Remove(nodeBase);

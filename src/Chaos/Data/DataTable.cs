@@ -147,14 +147,14 @@ namespace Chaos.Data
             /// </summary>
             public bool TryGetLootProfile(string shortname, out BaseLootContainerProfile profile)
             {
-                if (loot_advanced.TryGetValue(shortname, out AdvancedLootContainerProfile _profile))
+                if (loot_advanced.TryGetValue(shortname, out AdvancedLootContainerProfile advancedProfile))
                 {
-                    profile = _profile;
+                    profile = advancedProfile;
                     return true;
                 }
-                else if (loot_simple.TryGetValue(shortname, out SimpleLootContainerProfile _profile2))
+                else if (loot_simple.TryGetValue(shortname, out SimpleLootContainerProfile simpleProfile))
                 {
-                    profile = _profile2;
+                    profile = simpleProfile;
                     return true;
                 }
                 profile = null;
@@ -162,14 +162,14 @@ namespace Chaos.Data
             }
             public bool TryGetNPCProfile(string shortname, out BaseLootProfile profile)
             {
-                if (npcs_advanced.TryGetValue(shortname, out AdvancedNPCLootProfile _profile))
+                if (npcs_advanced.TryGetValue(shortname, out AdvancedNPCLootProfile advancedProfile))
                 {
-                    profile = _profile;
+                    profile = advancedProfile;
                     return true;
                 }
-                else if (npcs_simple.TryGetValue(shortname, out SimpleNPCLootProfile _profile2))
+                else if (npcs_simple.TryGetValue(shortname, out SimpleNPCLootProfile simpleProfile))
                 {
-                    profile = _profile2;
+                    profile = simpleProfile;
                     return true;
                 }
                 profile = null;
@@ -177,14 +177,14 @@ namespace Chaos.Data
             }
             public bool TryGetCustomProfile(string shortname, out BaseLootProfile profile)
             {
-                if (custom_advanced.TryGetValue(shortname, out AdvancedCustomLootProfile _profile))
+                if (custom_advanced.TryGetValue(shortname, out AdvancedCustomLootProfile advancedProfile))
                 {
-                    profile = _profile;
+                    profile = advancedProfile;
                     return true;
                 }
-                else if (custom_simple.TryGetValue(shortname, out SimpleCustomLootProfile _profile2))
+                else if (custom_simple.TryGetValue(shortname, out SimpleCustomLootProfile simpleProfile))
                 {
-                    profile = _profile2;
+                    profile = simpleProfile;
                     return true;
                 }
                 profile = null;
@@ -422,17 +422,17 @@ namespace Chaos.Data
                 {
                     // Roll in [0, total) against a running remainder: with weights 3,1 the total
                     // is 4; the first item wins on rolls 1..3 (remainder 1), the second only on 0.
-                    int num = listCopy.Sum(x => x.Weight);
-                    int num3 = UnityEngine.Random.Range(0, num);
+                    int weightTotal = listCopy.Sum(x => x.Weight);
+                    int weight = UnityEngine.Random.Range(0, weightTotal);
                     for (int y = 0; y < listCopy.Count; y++)
                     {
                         var item = listCopy[y];
                         var itemDefinition = ItemManager.FindItemDefinition(item.Shortname);
-                        num -= item.Weight;
+                        weightTotal -= item.Weight;
 
                         // The first entry whose subtraction drops the remainder to or below the
                         // roll is picked, so each entry wins with probability Weight/total.
-                        if (num3 >= num)
+                        if (weight >= weightTotal)
                         {
                             // A picked entry is taken out of the working copy so one pass never
                             // repeats an item until the pool runs dry.
@@ -536,15 +536,15 @@ namespace Chaos.Data
                 int i = 0;
                 while (i < items && listCopy.Count > 0)
                 {
-                    int num = listCopy.Sum(x => x.Weight);
-                    int num3 = UnityEngine.Random.Range(0, num);
+                    int weightTotal = listCopy.Sum(x => x.Weight);
+                    int weight = UnityEngine.Random.Range(0, weightTotal);
                     for (int y = 0; y < listCopy.Count; y++)
                     {
                         var item = listCopy[y];
                         var itemDefinition = ItemManager.FindItemDefinition(item.Shortname);
-                        num -= item.Weight;
+                        weightTotal -= item.Weight;
 
-                        if (num3 >= num)
+                        if (weight >= weightTotal)
                         {
                             listCopy.Remove(item);
                             if (item.WantsBlueprint())
@@ -636,15 +636,15 @@ namespace Chaos.Data
                 int i = 0;
                 while (i < items && listCopy.Count > 0)
                 {
-                    int num = listCopy.Sum(x => x.Weight);
-                    int num3 = UnityEngine.Random.Range(0, num);
+                    int weightTotal = listCopy.Sum(x => x.Weight);
+                    int weight = UnityEngine.Random.Range(0, weightTotal);
                     for (int y = 0; y < listCopy.Count; y++)
                     {
                         var item = listCopy[y];
                         var itemDefinition = ItemManager.FindItemDefinition(item.Shortname);
-                        num -= item.Weight;
+                        weightTotal -= item.Weight;
 
-                        if (num3 >= num)
+                        if (weight >= weightTotal)
                         {
                             listCopy.Remove(item);
 
