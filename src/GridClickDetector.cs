@@ -157,7 +157,7 @@ namespace Chaos.UI
                             // SubSpawn and definition nodes get their tier and position from where
                             // they were dropped. Position is passed by ref because Load advances
                             // it while laying out the child nodes.
-                            Singleton<NodeManager>.Instance.GetNodeIndex((Vector2)subNode.tr.localPosition, out int tier, out int position);
+                            Singleton<NodeManager>.Instance.GetNodeIndex(subNode.tr.localPosition, out int tier, out int position);
                             subNode.Load(subEntry, null, tier, ref position, true);
                             subNode.SelectNodeTree();
                         }
@@ -166,7 +166,7 @@ namespace Chaos.UI
                         var definitionNode = CreateRootNode<DefinitionNode, DataTable.LootSpawnSlot>(path, out DataTable.LootSpawnSlot definitionEntry);
                         if (definitionNode != null)
                         {
-                            Singleton<NodeManager>.Instance.GetNodeIndex((Vector2)definitionNode.tr.localPosition, out int tier, out int position);
+                            Singleton<NodeManager>.Instance.GetNodeIndex(definitionNode.tr.localPosition, out int tier, out int position);
                             definitionNode.Load(definitionEntry, tier, ref position, true);
                             definitionNode.SelectNodeTree();
                         }
@@ -182,11 +182,11 @@ namespace Chaos.UI
         /// Returns null when the file does not parse, after showing a popup, so callers must check
         /// for null. The node is placed under the mouse cursor.
         /// </summary>
-        private T1 CreateRootNode<T1, T2>(string filePath, out T2 t2) where T1 : NodeBase
+        private TNode CreateRootNode<TNode, TData>(string filePath, out TData data) where TNode : NodeBase
         {
-            if (DataTable.Load(filePath, out t2))
+            if (DataTable.Load(filePath, out data))
             {
-                T1 node = Singleton<NodeManager>.Instance.CreateNode<T1>(0u);
+                TNode node = Singleton<NodeManager>.Instance.CreateNode<TNode>(0u);
                 node.tr.localPosition = node.tr.parent.InverseTransformPoint(Input.mousePosition);
                 return node;
             }

@@ -276,12 +276,12 @@ namespace Chaos.UI.Nodes
 
             // The tangents push the curve left out of the start and right into the end, giving an
             // S shape when nodes sit side by side.
-            int num = CalculateBezierSegmentCount(Vector2.zero, localEnd, Vector3.left * minNodeOffset, localEnd + Vector2.right * minNodeOffset);
-            for (int i = 0; i <= num; i++)
+            int segmentCount = CalculateBezierSegmentCount(Vector2.zero, localEnd, Vector3.left * minNodeOffset, localEnd + Vector2.right * minNodeOffset);
+            for (int i = 0; i <= segmentCount; i++)
             {
                 // Points are divided by Scaler again to get back to local units for the renderer;
-                // num+1 points are added, ends included.
-                nodePoints.Add(GetBezierPoint((float)i / (float)num, Vector2.zero, localEnd, Vector3.left * minNodeOffset, localEnd + Vector2.right * minNodeOffset) / (Vector2)Scaler);
+                // segmentCount+1 points are added, ends included.
+                nodePoints.Add(GetBezierPoint((float)i / segmentCount, Vector2.zero, localEnd, Vector3.left * minNodeOffset, localEnd + Vector2.right * minNodeOffset) / (Vector2)Scaler);
             }
         }
 
@@ -289,15 +289,15 @@ namespace Chaos.UI.Nodes
         {
             // Sharp bends, long tangents and long distance raise the segment count, with roots
             // keeping growth slow; the minimum is 4 plus a little.
-            float num = Vector2.Angle(startTan - startPos, endPos - startPos) * Vector2.Angle(endTan - endPos, startPos - endPos) * (endTan.magnitude + startTan.magnitude);
+            float bendFactor = Vector2.Angle(startTan - startPos, endPos - startPos) * Vector2.Angle(endTan - endPos, startPos - endPos) * (endTan.magnitude + startTan.magnitude);
 
-            num = 2f + Mathf.Pow(num / 400f, 1 / 8f);
+            bendFactor = 2f + Mathf.Pow(bendFactor / 400f, 1 / 8f);
 
-            float num2 = 1 + (startPos - endPos).magnitude;
+            float distanceFactor = 1 + (startPos - endPos).magnitude;
 
             // Change the power to increase or decrease node amount
-            num2 = Mathf.Pow(num2, 1 / 4f);
-            return 4 + (int)(num * num2);
+            distanceFactor = Mathf.Pow(distanceFactor, 1 / 4f);
+            return 4 + (int)(bendFactor * distanceFactor);
         }
 
         private Vector2 GetBezierPoint(float t, Vector2 startPos, Vector2 endPos, Vector2 startTan, Vector2 endTan)
