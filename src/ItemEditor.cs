@@ -33,10 +33,9 @@ namespace Chaos.UI
             var amt = Mathf.Max(item.MinAmount, item.MaxAmount);
             amount.text = (amt <= 1) ? string.Empty : string.Format("x{0}", amt);
 
-            var sn = item.Shortname;
-            if (!string.IsNullOrEmpty(sn))
+            if (!string.IsNullOrEmpty(item.Shortname))
             {
-                icon.texture = ItemIconLoader.GetItemIcon(sn);
+                icon.texture = ItemIconLoader.GetItemIcon(item.Shortname);
             }
         }
 

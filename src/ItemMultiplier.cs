@@ -58,12 +58,11 @@ namespace Chaos.UI
 
             foreach (var def in from p in Rust.Items.ItemManager.itemList orderby p.displayName.english select p)
             {
-                var c = new ItemToggleData {
+                list.Add(new ItemToggleData {
                     shortname = def.shortname,
                     displayName = def.displayName.english,
                     isToggled = false
-                };
-                list.Add(c);
+                });
             }
 
             virtualScroll.SetDataSource(this);
@@ -134,8 +133,7 @@ namespace Chaos.UI
 
         public void SetItemData(int i, GameObject obj)
         {
-            var it = obj.GetComponent<ItemToggle>();
-            it.Setup(searchDefinitions[i]);
+            obj.GetComponent<ItemToggle>().Setup(searchDefinitions[i]);
         }
 
         public float GetItemPadding(int i)

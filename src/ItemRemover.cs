@@ -56,12 +56,11 @@ namespace Chaos.UI
 
             foreach (var def in from p in Rust.Items.ItemManager.itemList orderby p.displayName.english select p)
             {
-                var c = new Components.ItemToggleData {
+                list.Add(new Components.ItemToggleData {
                     shortname = def.shortname,
                     displayName = def.displayName.english,
                     isToggled = false
-                };
-                list.Add(c);
+                });
             }
 
             virtualScroll.SetDataSource(this);
@@ -130,8 +129,7 @@ namespace Chaos.UI
 
         public void SetItemData(int i, GameObject obj)
         {
-            var it = obj.GetComponent<Components.ItemToggle>();
-            it.Setup(searchDefinitions[i]);
+            obj.GetComponent<Components.ItemToggle>().Setup(searchDefinitions[i]);
         }
 
         public float GetItemPadding(int i)

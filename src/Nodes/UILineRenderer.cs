@@ -74,7 +74,7 @@ namespace Chaos.UI.Nodes
 		
 		private float GetAngle(Vector2 a, Vector2 b)
 		{
-			return (float)(Mathf.Atan2(b.y - a.y, b.x - a.x) * (180 / Mathf.PI));
+			return Mathf.Atan2(b.y - a.y, b.x - a.x) * Mathf.Rad2Deg;
 		}
 	}
 }
